@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace RenleRen
+{
+    public enum WELLKNOWN_GAME
+    {
+        Defalut,
+        Subnautica,
+        EscapeFromTarkov
+    }
+}
