@@ -433,7 +433,7 @@ namespace RenleRen
             captureVars.InitCaptureVars();
             UnityCaptureCommon.ExteranlDLLs.SurrealCaputre_UnityNotifyGameCaptureStartStop(1);
             captureVars.hSpatialCature = System.IntPtr.Zero;
-            if (UnityCaptureCommon.ExteranlDLLs.PrideDex_StartSpatialCaptureW((int)captureVars.spatialCaptureMode, captureVars.renderTexturePtrs[0], captureVars.compositeFrameWidth, captureVars.flip ? -captureVars.spatialFrameWidth : captureVars.spatialFrameWidth, captureVars.framerate, true, captureVars.enableMicrReording, captureVars.gamma, 
+            if (UnityCaptureCommon.ExteranlDLLs.D3DGear_StartSpatialCaptureW((int)captureVars.spatialCaptureMode, captureVars.renderTexturePtrs[0], captureVars.compositeFrameWidth, captureVars.flip ? -captureVars.spatialFrameWidth : captureVars.spatialFrameWidth, captureVars.framerate, true, captureVars.enableMicrReording, captureVars.gamma, 
             captureVars.movieFileName, captureVars.enableStream ? captureVars.streamUrl : null, captureVars.enableStream ? captureVars.streamKey : null, captureVars.bitRate, captureVars.additionalOptions, out captureVars.hSpatialCature) == 0)
             {
                 if (captureVars.hSpatialCature != System.IntPtr.Zero)
@@ -447,7 +447,7 @@ namespace RenleRen
         {
             LI("StopUnitySpatialMovieCapture is called");
             UnityCaptureCommon.ExteranlDLLs.TordeNex_UnitySubmitCaptureData(System.IntPtr.Zero, null, 0);
-            UnityCaptureCommon.ExteranlDLLs.PrideDex_StopSpatialCapture(captureVars.hSpatialCature);
+            UnityCaptureCommon.ExteranlDLLs.D3DGear_StopSpatialCapture(captureVars.hSpatialCature);
             captureVars.hSpatialCature = System.IntPtr.Zero;
             captureVars.movieRecordingStarted = false;
             UnityCaptureCommon.ExteranlDLLs.SurrealCaputre_UnityNotifyGameCaptureStartStop(0);
