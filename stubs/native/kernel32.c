@@ -17,6 +17,7 @@ void *LoadLibrary(const char *name)
 
 void *GetProcAddress(void *module, int ordinal)
 {
+    if (!module) return NULL;
     const int *count = dlsym(module, "ordinal_count");
     void *const *exports = dlsym(module, "ordinals");
     return count && exports && ordinal >= 0 && ordinal < *count ? exports[ordinal] : NULL;

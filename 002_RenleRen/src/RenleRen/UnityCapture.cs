@@ -160,7 +160,7 @@ namespace RenleRen
             }
 
             // The first camera is 'only' camera when playing (not in editor).
-            if (this.mainCamera == null)
+            if (this.mainCamera == null && Camera.allCameras.Length > 0)
             {
                 this.mainCamera = Camera.allCameras[0];
             }
