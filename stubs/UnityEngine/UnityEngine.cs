@@ -69,10 +69,8 @@ namespace UnityEngine
 
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
-        public bool activeSelf { get; private set; } = true;
+        public bool activeSelf => true;   // nothing here deactivates an object
         public Transform transform { get; }
-
-        public void SetActive(bool value) => activeSelf = value;
 
         public Component AddComponent(Type componentType)
         {
@@ -168,12 +166,11 @@ namespace UnityEngine
 
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
         {
-            this.width = width; this.height = height; this.depth = depth; this.format = format;
+            this.width = width; this.height = height; this.format = format;
         }
 
         public int width { get; }
         public int height { get; }
-        public int depth { get; }
         public RenderTextureFormat format { get; }
         public bool isPowerOfTwo { get; set; }
 
@@ -210,7 +207,6 @@ namespace UnityEngine
 
         public static Vector3 forward => new Vector3(0f, 0f, 1f);
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
-        public override string ToString() => $"({x:F2}, {y:F2}, {z:F2})";
     }
 
     // Left-handed, as Unity: Euler angles in degrees, applied Z, then X, then Y
