@@ -80,6 +80,7 @@ static class Game
         using Process host = Process.Start(start);
         string output = host.StandardOutput.ReadToEnd();
         host.WaitForExit();
+        Directory.Delete(dir, true);
         Xunit.Assert.Equal(0, host.ExitCode);
         return output;
     }
