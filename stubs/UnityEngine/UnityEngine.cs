@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using System.Threading;
 using UnityEngine.Rendering;
 
 namespace UnityEngine
@@ -17,7 +18,7 @@ namespace UnityEngine
         internal static readonly List<Object> scene = new List<Object>();
         bool alive = true;
 
-        public Object() { lock (scene) scene.Add(this); }
+        public Object() { Engine.OnMainThread(); lock (scene) scene.Add(this); }
 
         public virtual string name { get; set; } = "";
 
@@ -276,10 +277,35 @@ namespace UnityEngine
     {
         public static readonly HashSet<KeyCode> HeldKeys = new HashSet<KeyCode>();
 
-        // One frame, as Unity runs it: Start once, then LateUpdate, then OnGUI, on enabled
+        // Unity's main thread, here the one that makes the scene's first object: objects are made on it only,
+        // and its SynchronizationContext runs what other threads post to it at the next frame
+        static Thread mainThread;
+        static readonly FrameContext frameContext = new FrameContext();
+
+        internal static void OnMainThread()
+        {
+            if (mainThread == null)
+            {
+                mainThread = Thread.CurrentThread;
+                SynchronizationContext.SetSynchronizationContext(frameContext);
+            }
+            else if (mainThread != Thread.CurrentThread)
+            {
+                throw new InvalidOperationException("Unity objects can be made on the main thread only");
+            }
+        }
+
+        class FrameContext : SynchronizationContext
+        {
+            internal readonly System.Collections.Concurrent.ConcurrentQueue<Action> posted = new System.Collections.Concurrent.ConcurrentQueue<Action>();
+            public override void Post(SendOrPostCallback callback, object state) => posted.Enqueue(() => callback(state));
+        }
+
+        // One frame, as Unity runs it: what was posted to the main thread, then Start once, LateUpdate, OnGUI, on enabled
         // MonoBehaviours of active objects
         public static void Frame()
         {
+            while (frameContext.posted.TryDequeue(out Action action)) action();
             MonoBehaviour[] behaviours;
             lock (Object.scene) behaviours = Object.scene.OfType<MonoBehaviour>().ToArray();
             foreach (string message in new[] { "Start", "LateUpdate", "OnGUI" })
@@ -297,8 +323,12 @@ namespace UnityEngine
             }
         }
 
-        // Drops every object without their OnDestroy, as a new process would start
-        public static void NewScene() => Object.Clear();
+        // Drops every object without their OnDestroy, as a new process would start, on this thread
+        public static void NewScene()
+        {
+            Object.Clear();
+            mainThread = null;
+        }
 
         internal static void Send(MonoBehaviour behaviour, string message)
         {

@@ -42,7 +42,7 @@ public class CaptureTests
 
         faces = Game.Submissions(Game.RunHost(new[] { "captureMode=3" }))[2];
         Assert.Equal(12, faces.Length);
-        Assert.All(faces, (f, i) => Assert.Equal(i < 6 ? 0.968f : 1.032f, f.Position[0]));
+        Assert.All(faces, (f, i) => Assert.Equal(i < 6 ? new[] { 0.972f, 2f, 3.016f } : new[] { 1.028f, 2f, 2.984f }, f.Position));
         Assert.Equal(faces.Take(6).Select(f => f.Euler), faces.Skip(6).Select(f => f.Euler));
     }
 

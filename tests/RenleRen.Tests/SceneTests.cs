@@ -132,7 +132,7 @@ public class SceneTests
         Stopwatch clock = Stopwatch.StartNew();
         Object.Destroy(((UnityCapture)Object.FindObjectsOfType(typeof(UnityCapture)).Single()).gameObject);
 
-        while (Object.FindObjectsOfType(typeof(UnityCapture)).Length == 0 && clock.ElapsedMilliseconds < 6000) Thread.Sleep(50);
+        while (Object.FindObjectsOfType(typeof(UnityCapture)).Length == 0 && clock.ElapsedMilliseconds < 6000) { Thread.Sleep(50); Game.Frames(1); }
         Assert.Single(Object.FindObjectsOfType(typeof(UnityCapture)));
         Assert.InRange(clock.ElapsedMilliseconds, 2900, 6000);
     }

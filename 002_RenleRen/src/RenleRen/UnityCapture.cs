@@ -455,12 +455,13 @@ namespace RenleRen
         private void OnDestroy()
         {
             LI("OnDestroy is called");
+            System.Threading.SynchronizationContext mainThread = System.Threading.SynchronizationContext.Current;
             Task.Run(() =>
             {
                 instance = null;
                 globalGameObject = null; //  dnSpy (MonsterTrain.exe) crashes program after pressing 2 (or 1) and 2
                 Task.Delay(3000).Wait(); // wait 3s
-                UnityCapture.Init();
+                mainThread.Post(_ => UnityCapture.Init(), null); // the engine creates objects on the main thread only
             });
         }
         public static RenderTextureFormat GetRenderTextureFormat()

@@ -233,7 +233,7 @@ namespace UnityCaptureCommon
 
             Vector3 eyeOffset = new Vector3(bLeftEye? -eyeOffsetX: eyeOffsetX, 0);
 
-            return position + eyeOffset;
+            return position + rotation * eyeOffset;
         }
 
         public void CaptureSpatialFaces(Action<Int32, Vector3> cameraLamda)
