@@ -25,7 +25,8 @@ public class CaptureTests
 
         Assert.Equal(2, Regex.Matches(output, "D3DGear: start refused").Count);
         Assert.Empty(Game.Submissions(output));
-        Assert.DoesNotContain("stopped", output);
+        Assert.Equal(2, Regex.Matches(output, "TordeNex: capture started\nD3DGear: start .*\nD3DGear: start refused.*\nTordeNex: capture stopped").Count);
+        Assert.DoesNotContain("D3DGear: capture", output);
     }
 
     [Fact]

@@ -441,6 +441,10 @@ namespace RenleRen
                     captureVars.movieRecordingStarted = true;
                 }
             }
+            if (!captureVars.movieRecordingStarted)
+            {
+                UnityCaptureCommon.ExteranlDLLs.SurrealCaputre_UnityNotifyGameCaptureStartStop(0);
+            }
             this.RefreshCameras();
         }
         private void StopUnitySpatialMovieCapture()
