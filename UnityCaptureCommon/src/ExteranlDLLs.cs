@@ -20,15 +20,15 @@ namespace UnityCaptureCommon
 
 #endregion
 
-#region Spatial PrideDex.DLL APIs
-        public static IntPtr hPrideDexDll;
+#region Spatial D3DGear.DLL APIs
+        public static IntPtr hD3DGearDll;
         public static IntPtr hTordeNexRuntimeDll;
 
-        public static PRIDEDEX_STARTSPATIALCAPTUREW PrideDex_StartSpatialCaptureW;
-        public static PRIDEDEX_ISTIMEREADYTOSPATIALCAPTURE PrideDex_IsTimeReadyToSpatialCapture;
-        public static PRIDEDEX_STOPSPATIALCAPTURE PrideDex_StopSpatialCapture;
-        public static PRIDEDEX_SUBMITSPATIALCAPTUREFACES PrideDex_SubmitSpatialCaptureFaces;
-        public static PRIDEDEX_SAVESPATIALCAPTUREFACES PrideDex_SaveSpatialCaptureFaces;
+        public static D3DGEAR_STARTSPATIALCAPTUREW D3DGear_StartSpatialCaptureW;
+        public static D3DGEAR_ISTIMEREADYTOSPATIALCAPTURE D3DGear_IsTimeReadyToSpatialCapture;
+        public static D3DGEAR_STOPSPATIALCAPTURE D3DGear_StopSpatialCapture;
+        public static D3DGEAR_SUBMITSPATIALCAPTUREFACES D3DGear_SubmitSpatialCaptureFaces;
+        public static D3DGEAR_SAVESPATIALCAPTUREFACES D3DGear_SaveSpatialCaptureFaces;
 #endregion
 
 #region TordeNexRuntime APIs
@@ -45,13 +45,13 @@ namespace UnityCaptureCommon
         public static bool RetrieveFunctionPtrs()
         {
             // Loads the dynamic link library
-            hPrideDexDll = (IntPtr)LoadLibrary(IntPtr.Size == 8 ? "PrideDex64.dll" : "PrideDex.dll");
+            hD3DGearDll = (IntPtr)LoadLibrary(IntPtr.Size == 8 ? "D3DGear64.dll" : "D3DGear.dll");
 
-            PrideDex_StartSpatialCaptureW = (PRIDEDEX_STARTSPATIALCAPTUREW)Marshal.GetDelegateForFunctionPointer(GetProcAddress(hPrideDexDll, 5), typeof(PRIDEDEX_STARTSPATIALCAPTUREW));
-            PrideDex_IsTimeReadyToSpatialCapture = (PRIDEDEX_ISTIMEREADYTOSPATIALCAPTURE)Marshal.GetDelegateForFunctionPointer(GetProcAddress(hPrideDexDll, 6), typeof(PRIDEDEX_ISTIMEREADYTOSPATIALCAPTURE));
-            PrideDex_SubmitSpatialCaptureFaces = (PRIDEDEX_SUBMITSPATIALCAPTUREFACES)Marshal.GetDelegateForFunctionPointer(GetProcAddress(hPrideDexDll, 8), typeof(PRIDEDEX_SUBMITSPATIALCAPTUREFACES));
-            PrideDex_SaveSpatialCaptureFaces = (PRIDEDEX_SAVESPATIALCAPTUREFACES)Marshal.GetDelegateForFunctionPointer(GetProcAddress(hPrideDexDll, 9), typeof(PRIDEDEX_SAVESPATIALCAPTUREFACES));
-            PrideDex_StopSpatialCapture = (PRIDEDEX_STOPSPATIALCAPTURE)Marshal.GetDelegateForFunctionPointer(GetProcAddress(hPrideDexDll, 10), typeof(PRIDEDEX_STOPSPATIALCAPTURE));
+            D3DGear_StartSpatialCaptureW = (D3DGEAR_STARTSPATIALCAPTUREW)Marshal.GetDelegateForFunctionPointer(GetProcAddress(hD3DGearDll, 5), typeof(D3DGEAR_STARTSPATIALCAPTUREW));
+            D3DGear_IsTimeReadyToSpatialCapture = (D3DGEAR_ISTIMEREADYTOSPATIALCAPTURE)Marshal.GetDelegateForFunctionPointer(GetProcAddress(hD3DGearDll, 6), typeof(D3DGEAR_ISTIMEREADYTOSPATIALCAPTURE));
+            D3DGear_SubmitSpatialCaptureFaces = (D3DGEAR_SUBMITSPATIALCAPTUREFACES)Marshal.GetDelegateForFunctionPointer(GetProcAddress(hD3DGearDll, 8), typeof(D3DGEAR_SUBMITSPATIALCAPTUREFACES));
+            D3DGear_SaveSpatialCaptureFaces = (D3DGEAR_SAVESPATIALCAPTUREFACES)Marshal.GetDelegateForFunctionPointer(GetProcAddress(hD3DGearDll, 9), typeof(D3DGEAR_SAVESPATIALCAPTUREFACES));
+            D3DGear_StopSpatialCapture = (D3DGEAR_STOPSPATIALCAPTURE)Marshal.GetDelegateForFunctionPointer(GetProcAddress(hD3DGearDll, 10), typeof(D3DGEAR_STOPSPATIALCAPTURE));
             
             // Load the TordeNex runtime library
             hTordeNexRuntimeDll = (IntPtr)LoadLibrary(IntPtr.Size == 8 ? "TordeNexRuntime64.dll" : "TordeNexRuntime.dll");
