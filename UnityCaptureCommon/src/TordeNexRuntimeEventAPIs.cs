@@ -54,7 +54,7 @@ namespace UnityCaptureCommon
     public delegate bool TORDENEX_UNITYCHECKIFSUBMITCAPTUREDATACOMPLETE (IntPtr hSpatialCapture);
 
     [UnmanagedFunctionPointer(CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
-    public delegate void TORDENEX_UNITYSETTEXTURERENDERTARETPREVIEW (IntPtr texture);
+    public delegate void TORDENEX_UNITYSETTEXTURERENDERTARGETPREVIEW (IntPtr texture);
 
     [UnmanagedFunctionPointer(CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
     public delegate void TORDENEX_UNITYNOTIFYCOMPATIBLEGAMEDETECTED ();

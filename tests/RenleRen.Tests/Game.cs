@@ -30,7 +30,7 @@ static class Game
         Engine.NewScene();
         Engine.HeldKeys.Clear();
         typeof(UnityCapture).GetField("captureVars", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-        while (ExteranlDLLs.SurrealCaputre_UnityIsMovieCaptureKeyPressed?.Invoke() == true) { }
+        while (ExternalDLLs.TordeNex_UnityIsMovieCaptureKeyPressed?.Invoke() == true) { }
         string path = Path.GetTempFileName();
         File.WriteAllLines(path, settings);
         setenv("TORDENEX_SETTINGS", path, 1);

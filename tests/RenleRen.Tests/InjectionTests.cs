@@ -15,7 +15,7 @@ public class InjectionTests
         HookUnity.Init();
         HookUnity.Init();
 
-        FieldInfo[] entryPoints = typeof(ExteranlDLLs).GetFields().Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType)).ToArray();
+        FieldInfo[] entryPoints = typeof(ExternalDLLs).GetFields().Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType)).ToArray();
         Assert.Equal(13, entryPoints.Length);
         Assert.All(entryPoints, f => Assert.NotNull(f.GetValue(null)));
         Assert.Single(UnityEngine.Object.FindObjectsOfType(typeof(UnityCapture)));

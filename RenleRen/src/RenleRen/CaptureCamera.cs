@@ -11,10 +11,10 @@ namespace RenleRen
         public CaptureCamera(RenderTexture rt)
         {
             renderTexture = rt;
-            RrefreshCameras();
+            RefreshCameras();
         }
 
-        public void RrefreshCameras()
+        public void RefreshCameras()
         {
             cameraCpys.Clear();
             foreach (Camera cameraOrg in Camera.allCameras)

@@ -15,16 +15,16 @@ namespace RenleRen
         private static GameObject globalGameObject;
         public static void LI(string logmsg)
         {
-            if (UnityCaptureCommon.ExteranlDLLs.SurrealCaputre_UnityLog != null)
+            if (UnityCaptureCommon.ExternalDLLs.TordeNex_UnityLog != null)
             {
-                UnityCaptureCommon.ExteranlDLLs.SurrealCaputre_UnityLog(logmsg);
+                UnityCaptureCommon.ExternalDLLs.TordeNex_UnityLog(logmsg);
             }
         }
         public static void LE(string logmsg)
         {
-            if (UnityCaptureCommon.ExteranlDLLs.SurrealCaputre_UnityLog != null)
+            if (UnityCaptureCommon.ExternalDLLs.TordeNex_UnityLog != null)
             {
-                UnityCaptureCommon.ExteranlDLLs.SurrealCaputre_UnityLog(logmsg);
+                UnityCaptureCommon.ExternalDLLs.TordeNex_UnityLog(logmsg);
             }
         }
         public static void Init()
@@ -36,7 +36,7 @@ namespace RenleRen
                 return;
             }
 
-            if (!UnityCaptureCommon.ExteranlDLLs.RetrieveFunctionPtrs())
+            if (!UnityCaptureCommon.ExternalDLLs.RetrieveFunctionPtrs())
             {
                 return;
             }
@@ -54,9 +54,9 @@ namespace RenleRen
         private GameObject mainPlayer;
         private bool positionUpdated = false;
 
-        // dwrod shared texture size
-        private const int DWROD_SHARED_TEXTURE_WIDTH = 1280;
-        private const int DWROD_SHARED_TEXTURE_HEIGHT = 720;
+        // preview texture size
+        private const int PREVIEW_TEXTURE_WIDTH = 1280;
+        private const int PREVIEW_TEXTURE_HEIGHT = 720;
 
         private void PrintOutGameObjectNameAndTag()
         {
@@ -100,10 +100,10 @@ namespace RenleRen
 
             if (captureVars.enablePreview)
             {
-                UnityCaptureCommon.ExteranlDLLs.TordeNex_UnitySetTextureRenderTargetPreview(captureVars.renderTexturePtrs[captureVars.numOfSpatialFaces - 1]);
+                UnityCaptureCommon.ExternalDLLs.TordeNex_UnitySetTextureRenderTargetPreview(captureVars.renderTexturePtrs[captureVars.numOfSpatialFaces - 1]);
             }
 
-            UnityCaptureCommon.ExteranlDLLs.SurrealCaputre_UnityCompatibleGameDetected();
+            UnityCaptureCommon.ExternalDLLs.TordeNex_UnityCompatibleGameDetected();
         }
         private void DetectMainPlayerActiveCameras()
         {
@@ -311,7 +311,7 @@ namespace RenleRen
             // avoid memory leak
             foreach (CaptureCamera cameraWrapper in captureCameras)
             {
-                if (cameraWrapper != null) cameraWrapper.RrefreshCameras();
+                if (cameraWrapper != null) cameraWrapper.RefreshCameras();
             }
         }
         private void MainLoop()
@@ -322,7 +322,7 @@ namespace RenleRen
                 return;
             }
             // call each frame to monitor whether the hotkey is pressed
-            if (UnityCaptureCommon.ExteranlDLLs.SurrealCaputre_UnityIsMovieCaptureKeyPressed())
+            if (UnityCaptureCommon.ExternalDLLs.TordeNex_UnityIsMovieCaptureKeyPressed())
             {
                 LI("Capture hotkey is pressed");
                 if (captureVars.movieRecordingStarted == false)
@@ -339,7 +339,7 @@ namespace RenleRen
             GetCameraPositionAndDirection();
           
             // loop all spatial faces and capture faces to low resolution image
-            captureVars.CaptureSpatialFaces(CameraLamda);
+            captureVars.CaptureSpatialFaces(CameraLambda);
 
             if (captureVars.enablePreview)
             {
@@ -353,7 +353,7 @@ namespace RenleRen
             CaptureCamera camera = captureCameras[captureVars.numOfSpatialFaces - 1];
             camera.Render(captureVars.position, captureVars.rotation);
         }
-        private void CameraLamda(int i, Vector3 position)
+        private void CameraLambda(int i, Vector3 position)
         {
            
             Quaternion q = new Quaternion();
@@ -390,8 +390,8 @@ namespace RenleRen
                     }
                     else
                     {
-                        renWidth = DWROD_SHARED_TEXTURE_WIDTH;
-                        renHeight = DWROD_SHARED_TEXTURE_HEIGHT;
+                        renWidth = PREVIEW_TEXTURE_WIDTH;
+                        renHeight = PREVIEW_TEXTURE_HEIGHT;
                     }
                     try
                     {
@@ -431,30 +431,30 @@ namespace RenleRen
         {
             LI("StartUnitySpatialMovieCapture is called");
             captureVars.InitCaptureVars();
-            UnityCaptureCommon.ExteranlDLLs.SurrealCaputre_UnityNotifyGameCaptureStartStop(1);
-            captureVars.hSpatialCature = System.IntPtr.Zero;
-            if (UnityCaptureCommon.ExteranlDLLs.D3DGear_StartSpatialCaptureW((int)captureVars.spatialCaptureMode, captureVars.renderTexturePtrs[0], captureVars.compositeFrameWidth, captureVars.flip ? -captureVars.spatialFrameWidth : captureVars.spatialFrameWidth, captureVars.framerate, true, captureVars.enableMicrReording, captureVars.gamma, 
-            captureVars.movieFileName, captureVars.enableStream ? captureVars.streamUrl : null, captureVars.enableStream ? captureVars.streamKey : null, captureVars.bitRate, captureVars.additionalOptions, out captureVars.hSpatialCature) == 0)
+            UnityCaptureCommon.ExternalDLLs.TordeNex_UnityNotifyGameCaptureStartStop(1);
+            captureVars.hSpatialCapture = System.IntPtr.Zero;
+            if (UnityCaptureCommon.ExternalDLLs.D3DGear_StartSpatialCaptureW((int)captureVars.spatialCaptureMode, captureVars.renderTexturePtrs[0], captureVars.compositeFrameWidth, captureVars.flip ? -captureVars.spatialFrameWidth : captureVars.spatialFrameWidth, captureVars.framerate, true, captureVars.enableMicRecording, captureVars.gamma, 
+            captureVars.movieFileName, captureVars.enableStream ? captureVars.streamUrl : null, captureVars.enableStream ? captureVars.streamKey : null, captureVars.bitRate, captureVars.additionalOptions, out captureVars.hSpatialCapture) == 0)
             {
-                if (captureVars.hSpatialCature != System.IntPtr.Zero)
+                if (captureVars.hSpatialCapture != System.IntPtr.Zero)
                 {
                     captureVars.movieRecordingStarted = true;
                 }
             }
             if (!captureVars.movieRecordingStarted)
             {
-                UnityCaptureCommon.ExteranlDLLs.SurrealCaputre_UnityNotifyGameCaptureStartStop(0);
+                UnityCaptureCommon.ExternalDLLs.TordeNex_UnityNotifyGameCaptureStartStop(0);
             }
             this.RefreshCameras();
         }
         private void StopUnitySpatialMovieCapture()
         {
             LI("StopUnitySpatialMovieCapture is called");
-            UnityCaptureCommon.ExteranlDLLs.TordeNex_UnitySubmitCaptureData(System.IntPtr.Zero, null, 0);
-            UnityCaptureCommon.ExteranlDLLs.D3DGear_StopSpatialCapture(captureVars.hSpatialCature);
-            captureVars.hSpatialCature = System.IntPtr.Zero;
+            UnityCaptureCommon.ExternalDLLs.TordeNex_UnitySubmitCaptureData(System.IntPtr.Zero, null, 0);
+            UnityCaptureCommon.ExternalDLLs.D3DGear_StopSpatialCapture(captureVars.hSpatialCapture);
+            captureVars.hSpatialCapture = System.IntPtr.Zero;
             captureVars.movieRecordingStarted = false;
-            UnityCaptureCommon.ExteranlDLLs.SurrealCaputre_UnityNotifyGameCaptureStartStop(0);
+            UnityCaptureCommon.ExternalDLLs.TordeNex_UnityNotifyGameCaptureStartStop(0);
         }
         private void OnDestroy()
         {

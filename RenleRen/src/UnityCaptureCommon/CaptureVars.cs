@@ -18,7 +18,7 @@ namespace UnityCaptureCommon
         public bool               movieRecordingStarted;
         public Quaternion         rotation;
         public Vector3            position;
-        public IntPtr             hSpatialCature = IntPtr.Zero;
+        public IntPtr             hSpatialCapture = IntPtr.Zero;
         public SPATIAL_VIDEO_CAPTURE_MODE
                                   spatialCaptureMode = SPATIAL_VIDEO_CAPTURE_MODE.SPATIAL_360_VIDEO_CAPTURE;
         public int                numOfSpatialFaces;
@@ -28,7 +28,7 @@ namespace UnityCaptureCommon
         public int                spatialFrameWidthLeftRight = 2160;
         public int                spatialFrameWidthTopBottom = 2160;
         public int                framerate = 25;
-        public bool               enableMicrReording;
+        public bool               enableMicRecording;
         public float              previewCameraMoveSpeed = 10f;
         public int                cameraDirection;                         /* 0-default, 1-always side view, 2-always front view */
         public int                cameraPosition;                          /* 0-default,1-always first person view, 2-always third person view*/
@@ -62,18 +62,18 @@ namespace UnityCaptureCommon
             Int32 compositeFrameWidth = 0;
             Int32 spatialCaptureMode = 0;
             Int32 spatialFrameWidth = 0;
-            Int32 bEnableMicrReording = 0;
+            Int32 bEnableMicRecording = 0;
             IntPtr pMovieFileName = IntPtr.Zero;
             IntPtr pStreamUrl = IntPtr.Zero;
             IntPtr pStreamKey = IntPtr.Zero;
 
-            ExteranlDLLs.TordeNex_UnityGetCaptureSettings(
+            ExternalDLLs.TordeNex_UnityGetCaptureSettings(
                             out spatialCaptureMode,
                             out captureQuality,
                             out compositeFrameWidth,
                             out spatialFrameWidth,
                             out framerate,
-                            out bEnableMicrReording,
+                            out bEnableMicRecording,
                             out cameraDirection,
                             out cameraPosition,
                             out previewCameraMoveSpeed,
@@ -103,13 +103,13 @@ namespace UnityCaptureCommon
 
             this.enablePreview = bEnablePreview != 0;
             this.enableStream = bEnableStream != 0;
-            this.enableMicrReording = bEnableMicrReording != 0;
+            this.enableMicRecording = bEnableMicRecording != 0;
 
             CheckIfWellKnownGame();
-            AdjustParametersForWellKnowGames();
+            AdjustParametersForWellKnownGames();
         }
 
-        void AdjustParametersForWellKnowGames()
+        void AdjustParametersForWellKnownGames()
         {
             switch (wellKnownGame)
             {
@@ -236,17 +236,17 @@ namespace UnityCaptureCommon
             return position + rotation * eyeOffset;
         }
 
-        public void CaptureSpatialFaces(Action<Int32, Vector3> cameraLamda)
+        public void CaptureSpatialFaces(Action<Int32, Vector3> cameraLambda)
         {
             if (!movieRecordingStarted) /* custom variable indicates if SURREAL_SPATIAL_CAPTURE_START has been sent */
             {
                 return;
             }
-            if (!ExteranlDLLs.TordeNex_UnityCheckIfSubmitCaptureDataComplete(hSpatialCature))
+            if (!ExternalDLLs.TordeNex_UnityCheckIfSubmitCaptureDataComplete(hSpatialCapture))
             {
                 return;
             }
-            if (ExteranlDLLs.D3DGear_IsTimeReadyToSpatialCapture(hSpatialCature) != 0)
+            if (ExternalDLLs.D3DGear_IsTimeReadyToSpatialCapture(hSpatialCapture) != 0)
             {
                 return;
             }
@@ -263,7 +263,7 @@ namespace UnityCaptureCommon
                         Quaternion rot = new Quaternion();
                         rot.eulerAngles = FaceOrientations[i];
 
-                        cameraLamda(i, position);
+                        cameraLambda(i, position);
                     }
 
                     numOfCaptureFaces = 6;
@@ -275,7 +275,7 @@ namespace UnityCaptureCommon
                         Quaternion rot = new Quaternion();
                         rot.eulerAngles = FaceOrientations[i];
 
-                        cameraLamda(i, position);
+                        cameraLambda(i, position);
                     }
 
                     numOfCaptureFaces = 6;
@@ -287,9 +287,9 @@ namespace UnityCaptureCommon
                         rot.eulerAngles = FaceOrientations[i % 6];
 
                         /*left eye render */
-                        cameraLamda(i, leftEyeOffset);
+                        cameraLambda(i, leftEyeOffset);
                         /*right eye render*/
-                        cameraLamda(i + 6, rightEyeOffset);
+                        cameraLambda(i + 6, rightEyeOffset);
                     }
 
                     numOfCaptureFaces = 12;
@@ -307,16 +307,16 @@ namespace UnityCaptureCommon
                         rot.eulerAngles = FaceOrientations[i % 6];
 
                         /*left eye render */
-                        cameraLamda(i, leftEyeOffset);
+                        cameraLambda(i, leftEyeOffset);
                         /*right eye render*/
-                        cameraLamda(i + 6, rightEyeOffset);
+                        cameraLambda(i + 6, rightEyeOffset);
                     }
 
                     numOfCaptureFaces = 12;
                     break;
             }
 
-            ExteranlDLLs.TordeNex_UnitySubmitCaptureData(hSpatialCature, renderTexturePtrs, numOfCaptureFaces);
+            ExternalDLLs.TordeNex_UnitySubmitCaptureData(hSpatialCapture, renderTexturePtrs, numOfCaptureFaces);
         }
 
 

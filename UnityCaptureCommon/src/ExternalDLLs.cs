@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 
 namespace UnityCaptureCommon
 {
-    public class ExteranlDLLs
+    public class ExternalDLLs
     {
 #region External DLLs
         [DllImport("Winmm.dll", CharSet = CharSet.Unicode)]
@@ -34,12 +34,12 @@ namespace UnityCaptureCommon
 #region TordeNexRuntime APIs
         public static TORDENEX_UNITYSUBMITCAPTUREDATA TordeNex_UnitySubmitCaptureData;
         public static TORDENEX_UNITYCHECKIFSUBMITCAPTUREDATACOMPLETE TordeNex_UnityCheckIfSubmitCaptureDataComplete;
-        public static TORDENEX_UNITYSETTEXTURERENDERTARETPREVIEW TordeNex_UnitySetTextureRenderTargetPreview;
+        public static TORDENEX_UNITYSETTEXTURERENDERTARGETPREVIEW TordeNex_UnitySetTextureRenderTargetPreview;
         public static TORDENEX_UNITYGETCAPTURESETTINGS TordeNex_UnityGetCaptureSettings;
-        public static TORDENEX_UNITYNOTIFYCOMPATIBLEGAMEDETECTED SurrealCaputre_UnityCompatibleGameDetected;
-        public static TORDENEX_UNITYISMOVIECAPTUREKEYPRESSED SurrealCaputre_UnityIsMovieCaptureKeyPressed;
-        public static TORDENEX_UNITYNOTIFYGAMECAPTURESTARTSTOP SurrealCaputre_UnityNotifyGameCaptureStartStop;
-        public static TORDENEX_UNITYLOG SurrealCaputre_UnityLog;
+        public static TORDENEX_UNITYNOTIFYCOMPATIBLEGAMEDETECTED TordeNex_UnityCompatibleGameDetected;
+        public static TORDENEX_UNITYISMOVIECAPTUREKEYPRESSED TordeNex_UnityIsMovieCaptureKeyPressed;
+        public static TORDENEX_UNITYNOTIFYGAMECAPTURESTARTSTOP TordeNex_UnityNotifyGameCaptureStartStop;
+        public static TORDENEX_UNITYLOG TordeNex_UnityLog;
 #endregion
         
         public static bool RetrieveFunctionPtrs()
@@ -59,12 +59,12 @@ namespace UnityCaptureCommon
             // Retrieve function pointers of TordeNex function needed by Unity Environment
             TordeNex_UnitySubmitCaptureData = (TORDENEX_UNITYSUBMITCAPTUREDATA)Marshal.GetDelegateForFunctionPointer(GetProcAddress(hTordeNexRuntimeDll, 4), typeof(TORDENEX_UNITYSUBMITCAPTUREDATA));
             TordeNex_UnityCheckIfSubmitCaptureDataComplete = (TORDENEX_UNITYCHECKIFSUBMITCAPTUREDATACOMPLETE)Marshal.GetDelegateForFunctionPointer(GetProcAddress(hTordeNexRuntimeDll, 5), typeof(TORDENEX_UNITYCHECKIFSUBMITCAPTUREDATACOMPLETE));
-            TordeNex_UnitySetTextureRenderTargetPreview = (TORDENEX_UNITYSETTEXTURERENDERTARETPREVIEW)Marshal.GetDelegateForFunctionPointer(GetProcAddress(hTordeNexRuntimeDll, 6), typeof(TORDENEX_UNITYSETTEXTURERENDERTARETPREVIEW));
+            TordeNex_UnitySetTextureRenderTargetPreview = (TORDENEX_UNITYSETTEXTURERENDERTARGETPREVIEW)Marshal.GetDelegateForFunctionPointer(GetProcAddress(hTordeNexRuntimeDll, 6), typeof(TORDENEX_UNITYSETTEXTURERENDERTARGETPREVIEW));
             TordeNex_UnityGetCaptureSettings = (TORDENEX_UNITYGETCAPTURESETTINGS)Marshal.GetDelegateForFunctionPointer(GetProcAddress(hTordeNexRuntimeDll, 7), typeof(TORDENEX_UNITYGETCAPTURESETTINGS));
-            SurrealCaputre_UnityCompatibleGameDetected = (TORDENEX_UNITYNOTIFYCOMPATIBLEGAMEDETECTED)Marshal.GetDelegateForFunctionPointer(GetProcAddress(hTordeNexRuntimeDll, 8), typeof(TORDENEX_UNITYNOTIFYCOMPATIBLEGAMEDETECTED));
-            SurrealCaputre_UnityIsMovieCaptureKeyPressed = (TORDENEX_UNITYISMOVIECAPTUREKEYPRESSED)Marshal.GetDelegateForFunctionPointer(GetProcAddress(hTordeNexRuntimeDll, 9), typeof(TORDENEX_UNITYISMOVIECAPTUREKEYPRESSED));
-            SurrealCaputre_UnityNotifyGameCaptureStartStop = (TORDENEX_UNITYNOTIFYGAMECAPTURESTARTSTOP)Marshal.GetDelegateForFunctionPointer(GetProcAddress(hTordeNexRuntimeDll, 10), typeof(TORDENEX_UNITYNOTIFYGAMECAPTURESTARTSTOP));
-            SurrealCaputre_UnityLog = (TORDENEX_UNITYLOG)Marshal.GetDelegateForFunctionPointer(GetProcAddress(hTordeNexRuntimeDll, 11), typeof(TORDENEX_UNITYLOG));
+            TordeNex_UnityCompatibleGameDetected = (TORDENEX_UNITYNOTIFYCOMPATIBLEGAMEDETECTED)Marshal.GetDelegateForFunctionPointer(GetProcAddress(hTordeNexRuntimeDll, 8), typeof(TORDENEX_UNITYNOTIFYCOMPATIBLEGAMEDETECTED));
+            TordeNex_UnityIsMovieCaptureKeyPressed = (TORDENEX_UNITYISMOVIECAPTUREKEYPRESSED)Marshal.GetDelegateForFunctionPointer(GetProcAddress(hTordeNexRuntimeDll, 9), typeof(TORDENEX_UNITYISMOVIECAPTUREKEYPRESSED));
+            TordeNex_UnityNotifyGameCaptureStartStop = (TORDENEX_UNITYNOTIFYGAMECAPTURESTARTSTOP)Marshal.GetDelegateForFunctionPointer(GetProcAddress(hTordeNexRuntimeDll, 10), typeof(TORDENEX_UNITYNOTIFYGAMECAPTURESTARTSTOP));
+            TordeNex_UnityLog = (TORDENEX_UNITYLOG)Marshal.GetDelegateForFunctionPointer(GetProcAddress(hTordeNexRuntimeDll, 11), typeof(TORDENEX_UNITYLOG));
             return true;
         }
     }
