@@ -140,7 +140,7 @@ namespace RenleRen
                     break;
                 default:
                     LI("AddComponent: " + objType.Name);
-                    newObj = (Component)(gameObject.AddComponent(objType));
+                    newObj = gameObject.AddComponent(objType);
                     break;
             }
 
@@ -159,7 +159,7 @@ namespace RenleRen
                     */
                     return true;
                 case "WaterSunShaftsOnCamera":
-                    newObj = gameObject.AddComponent((Type)objType);
+                    newObj = gameObject.AddComponent(objType);
                     CloneFields(objType, orgObj, newObj);
                     objType.GetMethod("Awake",
                         BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(newObj, new object[] { });
@@ -222,8 +222,7 @@ namespace RenleRen
                     FieldInfo compositeShaderWBOIT = objType.GetField("compositeShader",
                         BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 
-                    object shaderObject = compositeShaderWBOIT.GetValue(orgObj);
-                    compositeShaderWBOIT.SetValue(newObj, shaderObject);
+                    compositeShaderWBOIT.SetValue(newObj, compositeShaderWBOIT.GetValue(orgObj));
 
                     objType.GetMethod("Awake",
                         BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(newObj, new object[] { });

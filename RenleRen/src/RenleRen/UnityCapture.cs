@@ -173,8 +173,7 @@ namespace RenleRen
         private void GetCameraPositionAndDirection()
         {
             // get camera orientation
-            int dirMode = captureVars.cameraDirection;
-            switch (dirMode)
+            switch (captureVars.cameraDirection)
             {
                 case 0:
                     {
@@ -217,8 +216,7 @@ namespace RenleRen
 
             // head tracking  
 
-            int posMode = captureVars.cameraPosition;
-            switch (posMode)
+            switch (captureVars.cameraPosition)
             {
                 case (int)(CAPTURE_CAMERA_POSITION.CAMERA_POSITION_WITHOUT_HEADTRACKING):
                     if (positionUpdated)

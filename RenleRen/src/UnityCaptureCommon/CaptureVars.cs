@@ -260,9 +260,6 @@ namespace UnityCaptureCommon
                 case SPATIAL_VIDEO_CAPTURE_MODE.SPATIAL_360_VIDEO_CAPTURE:
                     for (int i = 0; i < 6; ++i)
                     {
-                        Quaternion rot = new Quaternion();
-                        rot.eulerAngles = FaceOrientations[i];
-
                         cameraLambda(i, position);
                     }
 
@@ -272,9 +269,6 @@ namespace UnityCaptureCommon
                 case SPATIAL_VIDEO_CAPTURE_MODE.SPATIAL_180_VIDEO_CAPTURE:
                     for (int i = 0; i < 5; ++i)
                     {
-                        Quaternion rot = new Quaternion();
-                        rot.eulerAngles = FaceOrientations[i];
-
                         cameraLambda(i, position);
                     }
 
@@ -283,9 +277,6 @@ namespace UnityCaptureCommon
                 case SPATIAL_VIDEO_CAPTURE_MODE.SPATIAL_360_STEREO_VIDEO_CAPTURE:
                     for (int i = 0; i < 6; ++i)
                     {
-                        Quaternion rot = new Quaternion();
-                        rot.eulerAngles = FaceOrientations[i % 6];
-
                         /*left eye render */
                         cameraLambda(i, leftEyeOffset);
                         /*right eye render*/
@@ -302,9 +293,6 @@ namespace UnityCaptureCommon
                         {
                             continue;
                         }
-
-                        Quaternion rot = new Quaternion();
-                        rot.eulerAngles = FaceOrientations[i % 6];
 
                         /*left eye render */
                         cameraLambda(i, leftEyeOffset);
