@@ -2,7 +2,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
-// The capture jobs through the host example, as the README runs it: its scene's camera stands at (1, 2, 3)
+// Capture through the host example, as the README runs it: its scene's camera stands at (1, 2, 3)
 // with Euler angles (10, 30, 5); the hotkey is pressed, three frames are captured, and it is pressed again
 public class CaptureTests
 {

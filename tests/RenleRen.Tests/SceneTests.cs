@@ -8,7 +8,7 @@ using UnityEngine.Rendering;
 using UnityEngine.Rendering.HighDefinition;
 using Xunit;
 
-// The jobs that need a scene of their own: through HookUnity.Init and the engine stand-in's frame loop
+// What needs a scene of its own: through HookUnity.Init and the engine stand-in's frame loop
 public class SceneTests
 {
     static Camera[] CaptureCameras() => ((Camera[])Object.FindObjectsOfType(typeof(Camera))).Where(c => c.targetTexture).ToArray();

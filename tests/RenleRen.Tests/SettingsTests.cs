@@ -2,7 +2,7 @@ using UnityCaptureCommon;
 using Xunit;
 using static UnityCaptureCommon.SPATIAL_VIDEO_CAPTURE_MODE;
 
-// The settings rules that the capture jobs rest on, through CaptureVars' own static methods
+// The settings rules that capture rests on, through CaptureVars' own static methods
 public class SettingsTests
 {
     [Theory]
